@@ -47,6 +47,11 @@ public class AuthKeyDialog : Window
         return string.IsNullOrEmpty(s) ? "sshbridge-device" : s;
     }
 
+    public AuthKeyDialog(DaemonService daemon) : this()
+    {
+        _daemon = daemon;
+    }
+
     public AuthKeyDialog()
     {
         Title = "Connect to Network";

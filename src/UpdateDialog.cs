@@ -113,7 +113,7 @@ public sealed class UpdateDialog : Window
         Content = panel;
     }
 
-    private static Button MakeButton(string label, string cls, System.Action onClick)
+    internal static Button MakeButton(string label, string cls, System.Action onClick)
     {
         var btn = new Button
         {
@@ -127,7 +127,7 @@ public sealed class UpdateDialog : Window
         return btn;
     }
 
-    private static Style MakeButtonStyle(string cls, string bg, string hoverBg, string fg)
+    internal static Style MakeButtonStyle(string cls, string bg, string hoverBg, string fg)
     {
         // Targets the ContentPresenter inside the Button template, because the theme paints the
         // background on that presenter and its own pointer-over style would override a Background
