@@ -15,7 +15,7 @@ namespace SSHBridgeNetwork;
 /// </summary>
 public class AuthKeyDialog : Window
 {
-    private readonly DaemonService _daemon;
+    private readonly DaemonService _daemon = new();
     public string DeviceName { get; private set; } = "";
     public string AuthKey { get; private set; } = "";
     public bool Connected { get; private set; }
