@@ -1,7 +1,3 @@
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text.Json;
-
 namespace SSHBridgeNetwork;
 
 /// <summary>
